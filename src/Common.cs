@@ -3,7 +3,7 @@ using System.Text;
 using System.Web;
 using System.IO;
 using System.Net;
-using ICSharpCode.SharpZipLib.Checksums;
+using ICSharpCode.SharpZipLib.Checksum;
 using ICSharpCode.SharpZipLib.Zip;
 
 namespace AutoBack
@@ -163,7 +163,7 @@ namespace AutoBack
                         fs.Read(buffer, 0, offset);
 
                         size -= offset;
-                        crc.Update(buffer, 0, offset);
+                        crc.Update(new ArraySegment<byte>(buffer, 0, offset));
                     }
 
                     entry.Crc = crc.Value;
