@@ -84,7 +84,9 @@ namespace AutoBack
                 WebResponse response = wReq.GetResponse();
                 postDataStream = response.GetResponseStream();
                 StreamReader streamReader = new StreamReader(postDataStream, System.Text.Encoding.GetEncoding("utf-8"));
-                return streamReader.ReadToEnd();
+                string body = streamReader.ReadToEnd();
+                response.Close();
+                return body;
 
             }
             catch (Exception ex)
@@ -113,9 +115,7 @@ namespace AutoBack
         /// <returns></returns>
         public static string GetTimeStamp(DateTime dt)
         {
-            // Parsed as local midnight then converted again, so the result depends on the
-            // machine's time zone rather than being a true UTC epoch value.
-            TimeSpan ts = dt-DateTime.Parse("1970-1-1").ToLocalTime();
+            TimeSpan ts = dt.ToUniversalTime()-DateTime.Parse("1970-1-1");
             // Fractional milliseconds are truncated, e.g. 1.9 ms gives "1".
             string timeStamp = ((long)ts.TotalMilliseconds).ToString();
             return timeStamp;

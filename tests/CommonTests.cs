@@ -69,10 +69,22 @@ namespace AutoBack.Tests
         }
 
         [Fact]
-        public void GetTimeStampCountsMillisecondsSinceTheEpochAndDropsFractions()
+        public void GetTimeStampCountsMillisecondsSinceTheEpochInASummerTimeZone()
         {
-            DateTime instant = new DateTime(2024, 3, 5, 14, 0, 0, DateTimeKind.Utc);
-            Assert.Equal("1709647200000", Common.GetTimeStamp(instant.AddTicks(9000).ToLocalTime()));
+            DateTime instant = new DateTime(2024, 7, 5, 14, 0, 0, DateTimeKind.Utc);
+            Assert.Equal("1720188000000", Common.GetTimeStamp(instant.AddTicks(9000).ToLocalTime()));
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "America/New_York");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                Assert.Equal("1720188000000", Common.GetTimeStamp(instant.ToLocalTime()));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
 
         [Fact]
