@@ -67,8 +67,8 @@ namespace AutoBack
         /// <returns></returns>
         public static string PostRequest(string url, string data)
         {
-            // Errors are returned as the exception message, so callers cannot tell a failure from
-            // a response body by type.
+            // Any failure, including an error status from the server, returns null, so callers can
+            // tell it from a response body.
             try
             {
                 WebRequest wReq = WebRequest.Create(url);
@@ -89,9 +89,9 @@ namespace AutoBack
                 return body;
 
             }
-            catch (Exception ex)
+            catch
             {
-                return ex.Message;
+                return null;
             }
         }
         /// <summary>
@@ -128,6 +128,7 @@ namespace AutoBack
         {
             ZipOutputStream zipStream = new ZipOutputStream(File.Create(name));
             Crc32 crc = new Crc32();
+            FileStream fs = null;
             zipStream.SetLevel(Level);
             try
             {
@@ -141,7 +142,7 @@ namespace AutoBack
                     }
                     // A roughly 4 MB buffer is allocated per file.
                     const int buffSize = 4096000;
-                    FileStream fs = File.OpenRead(file);
+                    fs = File.OpenRead(file);
 
                     byte[] buffer = new byte[buffSize];
                     ZipEntry entry = new ZipEntry(System.IO.Path.GetFileName(file));
@@ -190,10 +191,17 @@ namespace AutoBack
             }
             finally
             {
+                if (fs != null) fs.Close();
                 // Finish writes the central directory even when an entry failed, so the archive is
                 // closed in either case.
-                zipStream.Finish();
-                zipStream.Close();
+                try
+                {
+                    zipStream.Finish();
+                }
+                finally
+                {
+                    zipStream.Close();
+                }
             }
         }
     }

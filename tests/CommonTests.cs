@@ -44,16 +44,14 @@ namespace AutoBack.Tests
         }
 
         [Fact]
-        public void PostRequestReturnsTheBodyOrTheFailureMessage()
+        public void PostRequestReturnsTheBodyOrNullOnFailure()
         {
             string url = "http://localhost:" + FreePort() + "/";
             using (EchoServer.Start(new Uri(url).Port))
             {
                 Assert.Equal("account=a&accessToken=b%20c", Common.PostRequest(url, "account=a&accessToken=b%20c"));
             }
-            string message = Common.PostRequest(url, "account=a");
-            Assert.NotEqual("account=a", message);
-            Assert.NotEmpty(message);
+            Assert.Null(Common.PostRequest(url, "account=a"));
         }
 
         [Fact]
