@@ -149,7 +149,7 @@ namespace AutoBack
                     entry.DateTime = DateTime.Now;
                     entry.Size = fs.Length;
 
-                    int offset = buffSize;
+                    int count = buffSize;
                     long size = fs.Length;
 
                     // The CRC is computed in a full first pass and set before PutNextEntry, then
@@ -159,28 +159,28 @@ namespace AutoBack
                     {
                         // Only the last chunk shrinks below the buffer size; a zero-length file
                         // skips both loops.
-                        if (size < buffSize) offset = (int)size;
+                        if (size < buffSize) count = (int)size;
 
-                        fs.Read(buffer, 0, offset);
+                        fs.Read(buffer, 0, count);
 
-                        size -= offset;
-                        crc.Update(new ArraySegment<byte>(buffer, 0, offset));
+                        size -= count;
+                        crc.Update(new ArraySegment<byte>(buffer, 0, count));
                     }
 
                     entry.Crc = crc.Value;
                     zipStream.PutNextEntry(entry);
 
-                    offset = buffSize;
+                    count = buffSize;
                     size = fs.Length;
                     fs.Seek(0, SeekOrigin.Begin);
                     while (size > 0)
                     {
-                        if (size < buffSize) offset = (int)size;
+                        if (size < buffSize) count = (int)size;
 
-                        fs.Read(buffer, 0, offset);
+                        fs.Read(buffer, 0, count);
 
-                        size -= offset;
-                        zipStream.Write(buffer, 0, offset);
+                        size -= count;
+                        zipStream.Write(buffer, 0, count);
                     }
                     fs.Close();
                 }
