@@ -75,9 +75,7 @@ namespace AutoBack
                 wReq.ContentType = "application/x-www-form-urlencoded";
                 wReq.Method = "POST";
                 byte[] postData =Encoding.UTF8.GetBytes(data);
-                Stream postDataStream = null;
-
-                postDataStream = wReq.GetRequestStream();
+                Stream postDataStream = wReq.GetRequestStream();
                 postDataStream.Write(postData, 0, postData.Length);
                 postDataStream.Close();
 
